@@ -6,6 +6,8 @@ using System.IO;
 using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
+using Sky.UpdateService.Util;
+using UpdateProcess;
 
 
 namespace MivaRel
@@ -95,7 +97,10 @@ namespace MivaRel
                 EnsureUnderFolder(pathOld, row["FileAddress"].ToString() + row["FileName"].ToString());
                 try
                 {
-                    df.Download(row["DownAddress"].ToString(), strPath + row["FileAddress"].ToString() + row["FileName"].ToString() + ".zip", row["FileName"].ToString(), ref isCanDownLoad);
+                    if (!df.Download(row["DownAddress"].ToString(), strPath + row["FileAddress"].ToString() + row["FileName"].ToString() + ".zip", row["FileName"].ToString(), ref isCanDownLoad))
+                    {
+                        throw new IOException("文件" + row["FileName"].ToString() + "下载失败");
+                    }
                     dl.Extract(strPath + row["FileAddress"].ToString() + row["FileName"].ToString() + ".zip", strPath + row["FileAddress"].ToString());
                 }
                 catch (Exception ex)

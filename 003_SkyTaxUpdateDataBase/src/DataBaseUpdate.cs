@@ -182,7 +182,7 @@ namespace Sky.Tax.UpdateDataBase
                 {
                     string source = bizHelper.ConnectionString;
                     //数据连接字符串
-                    source = source.Substring(source.IndexOf("=") + 1, source.IndexOf(";") - source.IndexOf("=") - 1);
+                    source = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = source }["Data Source"].ToString();
 
                     backupFile = Environment.CurrentDirectory + "\\taxmaster_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
 

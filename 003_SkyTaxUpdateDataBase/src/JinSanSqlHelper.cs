@@ -92,10 +92,10 @@ namespace Sky.Tax.UpdateDataBase
         {
             string strErr = string.Empty;
 
-            ((bizHlp as SqliteHelper).SetP(NUitTest.jet2));
+            (bizHlp as SqliteHelper).SetP(NUitTest.jet2);
             if (!bizHlp.TestingConnection(ref strErr))
             {
-                ((bizHlp as SqliteHelper).SetP(NUitTest.jet1));
+                (bizHlp as SqliteHelper).SetP(NUitTest.jet1);
                 if (bizHlp.TestingConnection(ref strErr))
                 {
                     (bizHlp as SqliteHelper).ChangeP(NUitTest.jet2);

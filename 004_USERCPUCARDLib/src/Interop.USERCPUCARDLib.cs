@@ -293,4 +293,52 @@ namespace USERCPUCARDLib
         public virtual extern void AboutBox();
     }
 
+    // Event dispatch interface for UserCpuCard Control
+    [ComImport, Guid("BA5A0B0E-1B6E-4CFA-A3FD-DD88588E8D0E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [TypeLibType((short)(TypeLibTypeFlags.FHidden | TypeLibTypeFlags.FDispatchable))]
+    public interface _DUserCpuCardEvents
+    {
+    }
+
+    [ComEventInterface(typeof(_DUserCpuCardEvents), typeof(_DUserCpuCardEvents_EventProvider))]
+    [TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComVisible(false)]
+    public interface _DUserCpuCardEvents_Event
+    {
+    }
+
+    [ComImport, Guid("306C7802-DF90-4C02-AD54-C57662D154A3")]
+    [CoClass(typeof(UserCpuCardClass))]
+    public interface UserCpuCard : _DUserCpuCard, _DUserCpuCardEvents_Event
+    {
+    }
+
+    internal sealed partial class _DUserCpuCardEvents_EventProvider
+    {
+        /// <summary>
+        /// Detaches every sink helper from the connection point by its cookie, then releases the
+        /// connection point.
+        /// </summary>
+        public void Finalize()
+        {
+            lock (this)
+            {
+                try
+                {
+                    if (m_ConnectionPoint != null)
+                    {
+                        foreach (_DUserCpuCardEvents_SinkHelper sinkHelper in m_aEventSinkHelpers)
+                        {
+                            m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                        }
+                        Marshal.ReleaseComObject(m_ConnectionPoint);
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
 }

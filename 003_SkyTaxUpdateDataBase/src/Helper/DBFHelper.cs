@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Data.Common;
 using System.Data;
+using System.Data.CustomDataType;
 using System.Data.OleDb;
 using System.Reflection;
 using System.Diagnostics;

@@ -5,6 +5,7 @@ using System.Text;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Data;
+using System.Data.CustomDataType;
 using System.Collections;
 using System.ComponentModel;
 using System.Reflection;

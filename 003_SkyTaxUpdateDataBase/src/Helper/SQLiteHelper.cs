@@ -12,7 +12,7 @@ using System.Reflection;
 
 namespace Sky.Tax.UpdateDataBase.Helper
 {
-    public partial class SQLiteHelper : IDatabaseAccess
+    public partial class SqliteHelper : IDatabaseAccess
     {
 
         #region ORM 对象关系映射
@@ -329,7 +329,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
 
             try 
             {
-                DataRow row = SQLiteHelperBase.ExecuteDatarow(connectionString, sqlSelect);
+                DataRow row = SqliteHelperBase.ExecuteDatarow(ConnectionString, sqlSelect, CommandTimeout);
 
                 List<string> columnList = new List<string>();
                 foreach (DataColumn col in row.Table.Columns)
@@ -389,7 +389,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
 
             try
             {
-                DataTable dt = SQLiteHelperBase.ExecuteDatatable(connectionString, sqlSelect);
+                DataTable dt = SqliteHelperBase.ExecuteDatatable(ConnectionString, sqlSelect, CommandTimeout);
                 List<string> columnList = new List<string>();
                 foreach (DataColumn col in dt.Columns)
                 {
@@ -443,7 +443,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             int rtnFlag = -1;
             if (rtnHT != null)
             {
-                rtnFlag = SQLiteHelperBase.ExcuteSQLByTransAndParams(connectionString, rtnHT);
+                rtnFlag = SqliteHelperBase.ExcuteSQLByTransAndParams(ConnectionString, rtnHT);
             }
             else
             {
@@ -458,7 +458,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             int rtnFlag = -1;
             if (rtnHT != null)
             {
-                rtnFlag = SQLiteHelperBase.ExcuteSQLByTransAndParams(connectionString, rtnHT);
+                rtnFlag = SqliteHelperBase.ExcuteSQLByTransAndParams(ConnectionString, rtnHT);
             }
             else
             {
@@ -484,7 +484,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             int rtnFlag = -1;
             if (rtnHT != null)
             {
-                rtnFlag = SQLiteHelperBase.ExcuteSQLByTransAndParams(connectionString, rtnHT);
+                rtnFlag = SqliteHelperBase.ExcuteSQLByTransAndParams(ConnectionString, rtnHT);
             }
             else
             {
@@ -508,7 +508,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             int rtnFlag = -1;
             if (rtnHT != null)
             {
-                rtnFlag = SQLiteHelperBase.ExcuteSQLByTransAndParams(connectionString, rtnHT);
+                rtnFlag = SqliteHelperBase.ExcuteSQLByTransAndParams(ConnectionString, rtnHT);
             }
             else
             {

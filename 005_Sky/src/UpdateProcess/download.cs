@@ -12,6 +12,14 @@ namespace UpdateProcess
 	public class Download
 	{
 		/// <summary>
+		/// 解压缩文件，文件保留写入时的时间
+		/// </summary>
+		public bool Extract(string zipFileName, string directory)
+		{
+			return Extract(zipFileName, directory, DateTime.Now);
+		}
+
+		/// <summary>
 		/// 解压缩文件
 		/// </summary>
 		/// <param name="zipFileName">待解压的文件名</param>

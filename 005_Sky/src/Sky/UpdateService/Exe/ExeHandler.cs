@@ -116,6 +116,8 @@ namespace Sky.UpdateService.Exe
             download.Downloading += this.DownLoading;
             download.DownloadSucceed += this.DownLoadSucceed;
             download.DownloadFailed += this.DownLoadFailed;
+            bool isCanDownLoad = true;
+            download.Download(this.DownLoadUrl, AutoUpdateExeName, Path.GetFileNameWithoutExtension(AutoUpdateExeName), ref isCanDownLoad);
         }
 
         public event EventHandler DownLoadStart;

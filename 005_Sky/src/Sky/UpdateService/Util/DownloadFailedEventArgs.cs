@@ -1,6 +1,8 @@
 using System;
 namespace Sky.UpdateService.Util
 {
+	public delegate void DownloadFailedEventHandler(object sender, DownloadFailedEventArgs e);
+
 	/// <summary>
 	/// 说明  - DownloadFailedEventArgs
 	/// </summary>

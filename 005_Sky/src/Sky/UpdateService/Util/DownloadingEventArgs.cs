@@ -2,6 +2,8 @@ using System;
 
 namespace Sky.UpdateService.Util
 {
+    public delegate void DownloadingEventHandler(object sender, DownloadingEventArgs e);
+
     /// <summary>
     /// 下载状态和进度
     /// </summary>

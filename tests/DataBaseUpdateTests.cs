@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Sky.Tax.UpdateDataBase;
+using Sky.Tax.UpdateDataBase.Helper;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BackEnd.Tests
+{
+    public class DataBaseUpdateTests : IDisposable
+    {
+        private readonly string dir = TestFolder.Create();
+        private readonly string oldDirectory = Environment.CurrentDirectory;
+
+        public DataBaseUpdateTests()
+        {
+            Environment.CurrentDirectory = dir;
+            DataBaseUpdate.Log.LogFileDirectory = dir;
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = oldDirectory;
+        }
+
+        private string Database(string name, params string[] sql)
+        {
+            string path = Path.Combine(dir, name);
+            SqliteHelper.CreateNewDatabase(path);
+            new SqliteHelper(path).ExecuteNonQuery(sql.ToList());
+            return path;
+        }
+
+        private string InfoLog()
+        {
+            DataTable log = DataBaseUpdate.Log.GetLogFromFile(LogLevel.Info);
+            return log == null ? "" : string.Join("\n", log.AsEnumerable().Select(r => r["Description"].ToString()));
+        }
+
+        [Fact]
+        public void UpdateJinSanTableUpgradesTheUserDatabaseToTheTemplate()
+        {
+            string template = Database("template.db",
+                "create table customer (id integer primary key autoincrement, name varchar(50), city varchar(20) default '北京', score integer default 7)",
+                "create table invoice (no varchar(20), code varchar(10), amount numeric(18,2) default 0, primary key (no, code))",
+                "create table taxrate (rate numeric(5,2) default 0.13, memo varchar(100))");
+            string user = Database("user.db",
+                "create table customer (name varchar(50))",
+                "insert into customer (name) values ('张三')",
+                "insert into customer (name) values ('李四')",
+                "create table invoice (no varchar(20), amount numeric(18,2))",
+                "insert into invoice (no, amount) values ('A001', 12.5)");
+
+            List<ReportProgress> reports = new List<ReportProgress>();
+            DataBaseUpdate update = new DataBaseUpdate { ReportProgressHandle = reports.Add };
+            bool result = update.UpdateJinSanTable(new DataMoveParams { Empty_SqlConnection = template, Target_SqlConnection = user, isSingle = true });
+
+            Assert.True(result, InfoLog());
+            SqliteHelper db = new SqliteHelper(user);
+            Assert.True(db.TableExists("taxrate"));
+            DataTable customers = db.ExecuteDatatable("select id, name, city, score from customer order by id");
+            Assert.Equal(new[] { "张三", "李四" }, customers.AsEnumerable().Select(r => r["name"].ToString()));
+            Assert.Equal(new[] { "1", "2" }, customers.AsEnumerable().Select(r => r["id"].ToString()));
+            Assert.Equal("北京", customers.Rows[0]["city"].ToString());
+            Assert.Equal("7", customers.Rows[1]["score"].ToString());
+            DataTable columns = db.ExecuteDatatable("PRAGMA table_info(invoice)");
+            Assert.Equal(new[] { "no", "code", "amount" }, columns.AsEnumerable().Select(r => r["name"].ToString()));
+            Assert.Equal("A001", db.ExecuteScalarString("select no from invoice"));
+            Assert.Contains("autoincrement", db.ExecuteScalarString("select sql from sqlite_master where name = 'customer'").ToLower());
+            Assert.Single(Directory.GetFiles(dir, "taxmaster_*.bak"));
+            Assert.Equal(10, reports.First().Percent);
+            Assert.Equal(100, reports.Last().Percent);
+            Assert.Equal("【数据库修复完成】，总共处理3张表，成功3张表。", reports.Last().Msg);
+            Assert.Contains("【数据库修复完成】，总共处理3张表，成功3张表。", InfoLog());
+        }
+    }
+}
