@@ -77,5 +77,19 @@ namespace BackEnd.Tests
             Assert.Equal("【数据库修复完成】，总共处理3张表，成功3张表。", reports.Last().Msg);
             Assert.Contains("【数据库修复完成】，总共处理3张表，成功3张表。", InfoLog());
         }
+            [Fact]
+        public void AMissingTemplateLeavesTheUserDatabaseAsItWas()
+        {
+            string user = Database("user.db", "create table customer (name varchar(50))", "insert into customer (name) values ('张三')");
+            DataBaseUpdate update = new DataBaseUpdate { ReportProgressHandle = r => { } };
+
+            Assert.False(update.UpdateJinSanTable(new DataMoveParams { Empty_SqlConnection = Path.Combine(dir, "none.db"), Target_SqlConnection = user }));
+            Assert.False(update.UpdateJinSanTable(null));
+
+            Assert.Contains("【数据库修复错误】", InfoLog());
+            SqliteHelper db = new SqliteHelper(user);
+            Assert.Equal(new[] { "customer" }, db.GetTables().AsEnumerable().Select(r => r["name"].ToString()));
+            Assert.Equal("张三", db.ExecuteScalarString("select group_concat(name) from customer"));
+        }
     }
 }

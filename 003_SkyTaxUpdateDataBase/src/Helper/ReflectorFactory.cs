@@ -86,6 +86,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 dc.NotNull = ca.NotNull;
                 dc.Default = ca.Default;
                 dc.PrimaryKey = ca.PrimayKey;
+                dc.State = ColumnStateType.Add;
 
                 ts.ColumnCollection.Add(dc);
             }

@@ -660,8 +660,8 @@ namespace Sky.Tax.UpdateDataBase.Helper
 
         public static int GetInsertedPK(string m_connectionString, string tableName, int commandTimeout)
         {
-            string str = "SELECT IDENT_CURRENT('" + tableName + "')";
-            object m = ExecuteScalar(m_connectionString, str, commandTimeout);
+            DataTable seq = ExecuteDatatable(m_connectionString, "SELECT seq FROM sqlite_sequence WHERE name = @name", commandTimeout, new SQLiteParameter("@name", tableName));
+            object m = seq.Rows.Count == 0 ? null : seq.Rows[0][0];
             if (m == null)
             {
                 return Int32.MinValue;
