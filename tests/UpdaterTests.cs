@@ -145,7 +145,9 @@ namespace BackEnd.Tests
         public void ExeHandlerFindsAndDownloadsTheInstaller()
         {
             File.WriteAllText(Path.Combine(server.Folder, "files", "version.txt"), server.BaseAddress + "/files/setup.zip\nnext line");
-            server.AddZip("setup.zip", "setup.exe", "installer");
+            byte[] installer = new byte[4000000];
+            new Random(1).NextBytes(installer);
+            server.AddZip("setup.zip", "setup.exe", Convert.ToBase64String(installer));
             MyFormatUrl.Obj.AddParam("name", "version");
             ExeHandler handler = new ExeHandler(server.BaseAddress + "/files/[name].txt", "region", "3.0", 1);
             Assert.True(new Download().ValidateVersion(handler.Url));
@@ -159,7 +161,9 @@ namespace BackEnd.Tests
             handler.DownLoadFailed += (sender, e) => events += "failed";
             try
             {
+                Stopwatch watch = Stopwatch.StartNew();
                 handler.DownLoad();
+                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 5);
                 Assert.Equal(File.ReadAllBytes(Path.Combine(server.Folder, "files", "setup.zip")), File.ReadAllBytes(ExeHandler.AutoUpdateExeName));
                 Assert.StartsWith("start ", events);
                 Assert.EndsWith("done", events);

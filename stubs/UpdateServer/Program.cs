@@ -94,8 +94,15 @@ namespace UpdateServer
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
-                response.StatusCode = 500;
-                response.Close();
+                try
+                {
+                    response.StatusCode = 500;
+                    response.Close();
+                }
+                catch (InvalidOperationException)
+                {
+                    response.Abort();
+                }
             }
         }
 

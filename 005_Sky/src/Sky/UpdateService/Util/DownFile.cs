@@ -77,7 +77,7 @@ namespace Sky.UpdateService.Util
                 {
                     //利用带有三个入口参数的FileStream的Write方法，将缓冲区数据写入文件
                     fs.Write(bytes, 0, readsize);
-                    readsize = st.Read(bytes, 0, readsize);
+                    readsize = st.Read(bytes, 0, bytes.Length);
                     nDown += readsize;
                     if (Downloading != null)
                     {
