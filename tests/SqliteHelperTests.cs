@@ -113,6 +113,12 @@ namespace BackEnd.Tests
             db.ExecuteNonQuery("insert into invoice (no) values ('A1')");
             Assert.Equal("0", db.ExecuteScalarString("select amount from invoice"));
             Assert.Throws<MyException>(() => db.ExecuteNonQuery("insert into invoice (no) values ('A1')"));
+            TableSchema change = new TableSchema("invoice");
+            change.ColumnCollection.Add(new MyDataColumn("memo", "备注") { Length = 50, Default = "'无'", State = ColumnStateType.Add });
+            change.ColumnCollection.Add(new MyDataColumn("amount", "金额") { State = ColumnStateType.Drop });
+            db.AlterTable(change);
+            Assert.Equal(new[] { "no", "memo" }, db.GetTableColumns("invoice").AsEnumerable().Select(r => r["name"].ToString()));
+            Assert.Equal("无", db.ExecuteScalarString("select memo from invoice"));
 
             Assert.Equal("1.0", db.GetDBVersion());
             db.ExecuteNonQuery("create table dbversion (dbv varchar(10), productid integer)");

@@ -879,12 +879,41 @@ namespace Sky.Tax.UpdateDataBase.Helper
 
         public int AlterTable(TableSchema tableSchema)
         {
-            throw new Exception("The method or operation is not implemented.");
+            return AlterTable((IDataTable<IDataColumn>)tableSchema);
         }
 
+        /// <summary>
+        /// 新增（Add）和删除（Drop）列；SQLite不能修改列（Alter）
+        /// </summary>
         public int AlterTable(IDataTable<IDataColumn> tableSchema)
         {
-            throw new Exception("The method or operation is not implemented.");
+            if (tableSchema == null)
+            {
+                throw new Exception("This tableSchema is null.");
+            }
+            if (tableSchema.TableName == string.Empty)
+            {
+                throw new Exception("This tableSchema's 'TableName' is null.");
+            }
+
+            List<string> sqlList = new List<string>();
+            foreach (IDataColumn c in tableSchema.ColumnCollection)
+            {
+                switch (c.State)
+                {
+                    case ColumnStateType.Add:
+                        string type = c.DataType == DbDataType.Int ? "integer"
+                            : c.DataType == DbDataType.Numeric ? string.Format("numeric({0},{1})", c.Precision, c.Scale)
+                            : c.DataType == DbDataType.DateTime ? "timestamp" : string.Format("varchar({0})", c.Length);
+                        sqlList.Add(string.Format("alter table [{0}] add {1} {2}{3}{4}", tableSchema.TableName, c.ColumnName, type,
+                            c.NotNull ? " NOT NULL" : "", string.IsNullOrEmpty(c.Default) ? "" : " DEFAULT(" + c.Default + ")"));
+                        break;
+                    case ColumnStateType.Drop:
+                        sqlList.Add(string.Format("alter table [{0}] drop column {1}", tableSchema.TableName, c.ColumnName));
+                        break;
+                }
+            }
+            return sqlList.Count == 0 ? 0 : ExcuteNonQueryByTrans(sqlList);
         }
 
         public string GetDBVersion()
