@@ -77,7 +77,8 @@ namespace BackEnd.Tests
             Assert.Equal("【数据库修复完成】，总共处理3张表，成功3张表。", reports.Last().Msg);
             Assert.Contains("【数据库修复完成】，总共处理3张表，成功3张表。", InfoLog());
         }
-            [Fact]
+
+        [Fact]
         public void AMissingTemplateLeavesTheUserDatabaseAsItWas()
         {
             string user = Database("user.db", "create table customer (name varchar(50))", "insert into customer (name) values ('张三')");
