@@ -46,7 +46,7 @@ namespace BackEnd.Tests
         {
             string template = Database("template.db",
                 "create table customer (id integer primary key autoincrement, name varchar(50), city varchar(20) default '北京', score integer default 7)",
-                "create table invoice (no varchar(20), code varchar(10), amount numeric(18,2) default 0, primary key (no, code))",
+                "create table invoice (no varchar(20), code varchar(10) not null, amount numeric(18,2) default 0, primary key (no, code))",
                 "create table taxrate (rate numeric(5,2) default 0.13, memo varchar(100))");
             string user = Database("user.db",
                 "create table customer (name varchar(50))",
@@ -69,7 +69,7 @@ namespace BackEnd.Tests
             Assert.Equal("7", customers.Rows[1]["score"].ToString());
             DataTable columns = db.ExecuteDatatable("PRAGMA table_info(invoice)");
             Assert.Equal(new[] { "no", "code", "amount" }, columns.AsEnumerable().Select(r => r["name"].ToString()));
-            Assert.Equal("A001", db.ExecuteScalarString("select no from invoice"));
+            Assert.Equal("A001 1", db.ExecuteScalarString("select no || ' ' || code from invoice"));
             Assert.Contains("autoincrement", db.ExecuteScalarString("select sql from sqlite_master where name = 'customer'").ToLower());
             Assert.Single(Directory.GetFiles(dir, "taxmaster_*.bak"));
             Assert.Equal(10, reports.First().Percent);

@@ -156,15 +156,16 @@ namespace BackEnd.Tests
 
             string events = "";
             handler.DownLoadStart += (sender, e) => events += "start ";
-            handler.DownLoading += (sender, e) => events += "progress ";
+            int progress = 0;
+            handler.DownLoading += (sender, e) => progress++;
             handler.DownLoadSucceed += (sender, e) => events += "done";
             handler.DownLoadFailed += (sender, e) => events += "failed";
             try
             {
-                Stopwatch watch = Stopwatch.StartNew();
                 handler.DownLoad();
-                Assert.InRange(watch.Elapsed.TotalSeconds, 0, 5);
-                Assert.Equal(File.ReadAllBytes(Path.Combine(server.Folder, "files", "setup.zip")), File.ReadAllBytes(ExeHandler.AutoUpdateExeName));
+                byte[] zip = File.ReadAllBytes(Path.Combine(server.Folder, "files", "setup.zip"));
+                Assert.Equal(zip, File.ReadAllBytes(ExeHandler.AutoUpdateExeName));
+                Assert.InRange(progress, 1, zip.Length / 100);
                 Assert.StartsWith("start ", events);
                 Assert.EndsWith("done", events);
             }

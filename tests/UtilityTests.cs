@@ -34,6 +34,14 @@ namespace BackEnd.Tests
             Thread thread = new Thread(() => { });
             ThreadHelper.SetCulture(thread);
             Assert.Equal("2026-12-18", new DateTime(2026, 12, 18).ToString("d", thread.CurrentCulture));
+
+            string money = null;
+            decimal amount = 0;
+            thread = new Thread(() => { money = MyString.ConvertDataToFmt(1234.5); amount = MyString.ToDecimal(money); });
+            ThreadHelper.SetCulture(thread);
+            thread.Start();
+            thread.Join();
+            Assert.Equal("1,234.50 1234.50", money + " " + amount);
         }
 
         [Fact]
@@ -62,6 +70,10 @@ namespace BackEnd.Tests
             Assert.Contains("内层", errors.Rows[1]["Description"].ToString());
             Assert.Equal("普通信息", log.GetLogFromFile(LogLevel.Info).Rows[0]["Description"]);
             Assert.Single(Directory.GetFiles(Path.Combine(log.LogFileDirectory, "ExceptionLog"), "*Log_M" + DateTime.Now.ToString("yyyyMM") + ".xml"));
+
+            DefaultSkyLog shared = DefaultSkyLog.Create("U1");
+            shared.Dispose();
+            Assert.NotSame(shared, DefaultSkyLog.Create("U1"));
         }
     }
 }

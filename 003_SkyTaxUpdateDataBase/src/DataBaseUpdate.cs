@@ -352,7 +352,7 @@ namespace Sky.Tax.UpdateDataBase
                 {
                     DbTableColumn dt = FiledList_Target.Where(x => x.ColName.Equals(item.ColName, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
 
-                    if (dt != null)
+                    if (dt != null || (Filed_Empty != null && item.ColName.Equals(Filed_Empty.ColName)))
                     {
                         field_colums += string.Format("{0},", item.ColName);
 

@@ -52,7 +52,7 @@ namespace Sky.Tax.UpdateDataBase
 
         public void Dispose()
         {
-            log.Dispose();
+            log = null;
         }
 
         public void WriteLogToFile(string description)

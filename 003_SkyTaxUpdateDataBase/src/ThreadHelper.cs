@@ -42,12 +42,12 @@ public sealed class ThreadHelper
 
         //数字格式
         culture.NumberFormat.CurrencyDecimalSeparator = ".";//小数分隔符
-        culture.NumberFormat.CurrencyGroupSeparator = ".";//千位分割符，如123,456,789.00
+        culture.NumberFormat.CurrencyGroupSeparator = ",";//千位分割符，如123,456,789.00
         culture.NumberFormat.CurrencySymbol = "RMB";//货币符号
         culture.NumberFormat.NumberDecimalSeparator = ".";//数字小数分隔符
-        culture.NumberFormat.NumberGroupSeparator = ".";//数字进位分隔符
+        culture.NumberFormat.NumberGroupSeparator = ",";//数字进位分隔符
         culture.NumberFormat.PercentDecimalSeparator = ".";
-        culture.NumberFormat.PercentGroupSeparator = ".";
+        culture.NumberFormat.PercentGroupSeparator = ",";
         return culture;
     }
 }
