@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using Sky.Tax.UpdateDataBase;
 using Sky.Tax.UpdateDataBase.Helper;
 using Xunit;
@@ -78,14 +80,45 @@ namespace BackEnd.Tests
             Assert.Contains("【数据库修复完成】，总共处理3张表，成功3张表。", InfoLog());
         }
 
+        /// <summary>Runs the upgrade on a worker thread and closes the message boxes it shows.</summary>
+        private static bool UpgradeClosingMessages(DataMoveParams dataMoveParams)
+        {
+            bool result = true;
+            Thread worker = new Thread(() => result = new DataBaseUpdate { ReportProgressHandle = r => { } }.UpdateJinSanTable(dataMoveParams));
+            worker.Start();
+            while (!worker.Join(200))
+            {
+                foreach (Form message in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    message.Invoke(new MethodInvoker(message.Close));
+                }
+            }
+            return result;
+        }
+
         [Fact]
-        public void AMissingTemplateLeavesTheUserDatabaseAsItWas()
+        public void AFailedUpgradeLeavesTheUserDatabaseAsItWas()
         {
             string user = Database("user.db", "create table customer (name varchar(50))", "insert into customer (name) values ('张三')");
             DataBaseUpdate update = new DataBaseUpdate { ReportProgressHandle = r => { } };
 
             Assert.False(update.UpdateJinSanTable(new DataMoveParams { Empty_SqlConnection = Path.Combine(dir, "none.db"), Target_SqlConnection = user }));
             Assert.False(update.UpdateJinSanTable(null));
+            string template = Database("template.db", "create table customer (id integer primary key autoincrement, name varchar(50))");
+            File.WriteAllText(Path.Combine(dir, "broken.db"), "not a database");
+            Assert.False(UpgradeClosingMessages(new DataMoveParams { Empty_SqlConnection = Path.Combine(dir, "broken.db"), Target_SqlConnection = user, isSingle = true }));
+
+            string keyTemplate = Database("key_template.db", "create table t_pk (guid varchar(36) not null primary key, name text not null)");
+            string keyUser = Database("key_user.db", "create table t_pk (name text)", "insert into t_pk (name) values ('P')", "insert into t_pk (name) values (null)");
+            Assert.True(update.UpdateJinSanTable(new DataMoveParams { Empty_SqlConnection = keyTemplate, Target_SqlConnection = keyUser, isSingle = true }));
+            SqliteHelper keyDb = new SqliteHelper(keyUser);
+            Assert.Equal(new[] { "t_pk" }, keyDb.GetTables().AsEnumerable().Select(r => r["name"].ToString()));
+            Assert.Equal(2, keyDb.DataRowCount("t_pk", "1=1"));
+
+            // the backup goes to the working folder, which is gone, so the backup fails
+            Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(dir, "gone")).FullName;
+            Directory.Delete(Environment.CurrentDirectory);
+            Assert.False(update.UpdateJinSanTable(new DataMoveParams { Empty_SqlConnection = template, Target_SqlConnection = user, isSingle = true }));
 
             Assert.Contains("【数据库修复错误】", InfoLog());
             SqliteHelper db = new SqliteHelper(user);

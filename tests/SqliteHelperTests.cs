@@ -80,6 +80,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void UpdatesWithReplaceAreRewrittenRowByRow()
+        {
+            db.ExecuteNonQuery(new List<string> { "insert into person values ('1', '王五', 41, 1)", "insert into person values ('2', 'li_si', 20, 1)" });
+            db.ExecuteNonQuery("update person set name = replace(name, '五', '六'), age = replace(age, '4', '5') where id = '1'");
+            db.ExecuteNonQuery("update person set name = replace(name, '_', ' ') where id = '2'");
+            Assert.Equal("王六 51|li si 20", db.ExecuteScalarString("select group_concat(name || ' ' || age, '|') from person"));
+            db.ExecuteNonQuery("UPDATE person SET name = REPLACE(name, ' ', '-') WHERE id = '2'");
+            db.ExecuteNonQuery("insert into person (id, name) select '3', replace(name, '-', '+') from person where id = '2'");
+            Assert.Equal("li-si li+si", db.ExecuteScalarString("select group_concat(name, ' ') from person where id in ('2', '3')"));
+        }
+
+        [Fact]
         public void TestingConnectionGivesTheMessageForAMissingFile()
         {
             SqliteHelper missing = new SqliteHelper(Path.Combine(dir, "missing.db"));
@@ -95,6 +107,20 @@ namespace BackEnd.Tests
             Assert.Equal(0, db.DataRowCount("person", "1=1"));
             Assert.ThrowsAny<Exception>(() => db.ExcuteNonQueryByTrans(new List<string> { "insert into person (id) values ('9');", "insert into nowhere values (1);" }, 5, null));
             Assert.Equal(0, db.DataRowCount("person", "1=1"));
+        }
+
+        [Fact]
+        public void EachBatchOrParameterSetCommitsAloneAndAFailureIsReported()
+        {
+            Assert.Throws<MyException>(() => db.ExcuteNonQueryByTrans(new List<string> { "insert into person (id) values ('1');", "insert into nowhere values (1);", "insert into person (id) values ('2');" }, 1, null));
+            Assert.Equal(2, db.DataRowCount("person", "1=1"));
+            Hashtable statements = new Hashtable
+            {
+                { "insert into person (id) values (@id)", new List<SQLiteParameter[]> { new[] { new SQLiteParameter("@id", "1") } } },
+                { "update person set name = @name where id = @id", new List<SQLiteParameter[]> { new[] { new SQLiteParameter("@name", "李四"), new SQLiteParameter("@id", "2") } } }
+            };
+            Assert.Throws<MyException>(() => db.ExcuteNonQueryByTrans(statements));
+            Assert.Equal("李四", db.ExecuteScalarString("select name from person where id = '2'"));
         }
 
         [Fact]
@@ -173,9 +199,14 @@ namespace BackEnd.Tests
             Person one = db.GetObjectFromRelation<Person>("person", "id = '1'");
             Assert.Equal("张三丰", one.name);
             Assert.Equal(99, one.age);
+            Assert.Null(db.GetObjectFromRelation<Person>("person", "id = 'none'"));
             List<Person> all = db.GetObjectsFromRelation<Person>("person");
             Assert.Equal(new[] { "张三丰", "李四", null }, all.Select(p => p.name));
             Assert.Equal(new int?[] { 99, null, 31 }, all.Select(p => p.age));
+            db.ExecuteNonQuery("create table people (id varchar(40), name varchar(20), age varchar(5), income varchar(10))");
+            db.ExecuteNonQuery("insert into people values ('5', '', '', '')");
+            Person blank = db.GetObjectsFromRelation<Person>("people").Single();
+            Assert.Equal(new object[] { "5", null, null, 0m }, new object[] { blank.id, blank.name, blank.age, blank.income });
 
             new ReflectorFactory(db).CreateTable(typeof(Goods));
             db.ExecuteNonQuery("insert into goods (id, adder, delstatus, name, price) values ('G1', ' admin ', 1, '笔', 2.5)");

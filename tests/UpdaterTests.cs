@@ -179,6 +179,7 @@ namespace BackEnd.Tests
         [Fact]
         public void StartProcessRunsAProgramAndStopProcessEndsOne()
         {
+            Assert.False(ExeHandler.StartProcess(Path.Combine(install, "none.sh")));
             Assert.True(ExeHandler.StartProcess(afterProgram));
             WaitFor(() => File.Exists(marker));
             Process sleeper = Process.Start("sleep", "30");

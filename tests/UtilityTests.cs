@@ -1,10 +1,12 @@
 using System;
 using System.Data;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Sky.Tax.UpdateDataBase;
 using Sky.Tax.UpdateDataBase.Extensions;
+using Sky.Tax.UpdateDataBase.Helper;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -26,6 +28,9 @@ namespace BackEnd.Tests
             Assert.Equal("税务", MyString.GetSubstr("税务申报表", 6));
             Assert.Equal("税务  ", MyString.PadRightStr("税务", ' ', 6));
             Assert.Equal("00税务", MyString.PadLeftStr("税务", '0', 6));
+            Assert.Equal("壹拾贰万零伍佰元整", MyString.changeMoneyFromLowerToUpper("120500"));
+            Assert.Equal("壹拾贰元伍角整", MyString.changeMoneyFromLowerToUpper("12.5"));
+            Assert.Equal("列C653E43A_5FFF_46BE_A178_B80834563CAE", MyString.ConvertGUIDToVarstring("{C653E43A-5FFF-46be-A178-B80834563CAE}"));
         }
 
         [Fact]
@@ -51,6 +56,26 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "Name", "Count" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(typeof(int), table.Columns["Count"].DataType);
             Assert.Equal("b", table.Rows[1]["Name"]);
+            table = new[] { new { Name = "a", Count = (int?)1 }, new { Name = "b", Count = (int?)null } }.ToDataTable();
+            Assert.Equal(typeof(int), table.Columns["Count"].DataType);
+            Assert.Equal(DBNull.Value, table.Rows[1]["Count"]);
+        }
+
+        [Fact]
+        public void AFilteredCopyLeavesTheSourceTableWhole()
+        {
+            DataTable table = new[] { new { Name = "a", Count = 1 }, new { Name = "b", Count = 2 } }.ToDataTable();
+            Assert.Equal("b", ObjectBase.GetClonedDataTable(table, "Count > 1", "Name").Rows.Cast<DataRow>().Single()["Name"]);
+            Assert.Equal(2, ObjectBase.GetClonedDataTable(table).Rows.Count);
+        }
+
+        [Fact]
+        public void DBFHelperBuildsTheOdbcConnectionAndParameters()
+        {
+            DBFHelper dbf = new DBFHelper("/data/dbf", DBFHelper.DBFProviderType.VFPODBC);
+            Assert.StartsWith("Driver={Microsoft Visual FoxPro Driver};", dbf.ConnectionString);
+            Assert.EndsWith("SourceDB=/data/dbf", dbf.ConnectionString);
+            Assert.Equal(OdbcType.Char, ((OdbcParameter)dbf.CreateParameter("@name", "Char", 10, "name")).OdbcType);
         }
 
         [Fact]

@@ -89,6 +89,10 @@ namespace MivaRel
             try
             {
                 string strPath = pathOld + "\\temp";
+                if (Directory.Exists(strPath))
+                {
+                    Directory.Delete(strPath, true);
+                }
                 int i = this.dtDown.Rows[0]["FileAddress"].ToString().Length;
                 DataRow row = this.dtDown.Rows[0];
                 EnsureUnderFolder(strPath, row["FileAddress"].ToString());
@@ -101,19 +105,19 @@ namespace MivaRel
                     {
                         throw new IOException("文件" + row["FileName"].ToString() + "下载失败");
                     }
-                    dl.Extract(strPath + row["FileAddress"].ToString() + row["FileName"].ToString() + ".zip", strPath + row["FileAddress"].ToString());
+                    if (!dl.Extract(strPath + row["FileAddress"].ToString() + row["FileName"].ToString() + ".zip", strPath + row["FileAddress"].ToString()))
+                    {
+                        throw new IOException("文件" + row["FileName"].ToString() + "解压失败");
+                    }
                 }
                 catch (Exception ex)
                 {
                     Log.WriteToLog("MivaRel文件下载：" + ex.Message);
-                    if (!isCanDownLoad)
-                    {
-                        this.DialogResult = DialogResult.OK;
-                        return;
-                    }
+                    this.DialogResult = DialogResult.OK;
+                    return;
                 }
                 string rootPath = row["FileAddress"].ToString() + row["FileName"].ToString();
-                if (File.Exists(pathOld + rootPath))
+                if (File.Exists(pathOld + rootPath) && File.Exists(strPath + rootPath))
                 {
                     File.Delete(pathOld + rootPath);
 
@@ -145,6 +149,7 @@ namespace MivaRel
             {
                 Log.WriteToLog("MivaRel：" + ex.Message);
                 MessageBox.Show(ex.ToString());
+                this.DialogResult = DialogResult.Cancel;
             }
         }
         private static void EnsureUnderFolder(string baseDir, string relative)

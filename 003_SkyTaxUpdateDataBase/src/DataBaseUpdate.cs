@@ -221,6 +221,7 @@ namespace Sky.Tax.UpdateDataBase
                 RefeshMsgAndProcess(new object[] { string.Format("【金三版升级数据库日志】:数据库备份错误"), 10 });
 
                 Log.Info(string.Format("【修复数据库日志】:数据库备份错误！错误提示：{0}", ex));
+                throw;
             }
 
 
@@ -336,11 +337,12 @@ namespace Sky.Tax.UpdateDataBase
 
         private void ReCreateTable(List<DbTableColumn> FiledList_Empty, List<DbTableColumn> FiledList_Target, string Empty_CurrentTableName, DbTableColumn Filed_Empty = null)
         {
+            string tableBak = Empty_CurrentTableName + "_JinBak2021";
+            bool renamed = false;
             try
             {
-                string tableBak = Empty_CurrentTableName + "_JinBak2021";
-
                 Target_SqlHelper.ExecuteNonQuery(string.Format(" alter table {0} RENAME TO {1}", Empty_CurrentTableName, tableBak));
+                renamed = true;
 
                 CreateTable(Empty_CurrentTableName);
 
@@ -384,6 +386,11 @@ namespace Sky.Tax.UpdateDataBase
             catch (Exception ex)
             {
                 Log.Info(string.Format("【金三版升级数据库日志】:表{0}出错。{1}", Empty_CurrentTableName, ex.ToString()));
+                if (renamed)
+                {
+                    Target_SqlHelper.ExecuteNonQuery(string.Format("drop table if exists {0}", Empty_CurrentTableName));
+                    Target_SqlHelper.ExecuteNonQuery(string.Format(" alter table {0} RENAME TO {1}", tableBak, Empty_CurrentTableName));
+                }
             }
         }
         /// <summary>
@@ -859,6 +866,7 @@ namespace Sky.Tax.UpdateDataBase
             }
             catch (Exception ex)
             {
+                Log.Info(string.Format("【修复数据库日志】:表{0}出错。{1}", Empty_CurrentTableName, ex.ToString()));
             }
 
 

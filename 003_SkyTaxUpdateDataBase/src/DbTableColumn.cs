@@ -120,7 +120,7 @@ namespace Sky.Tax.UpdateDataBase
                             IsPrimaryKey = Convert.ToBoolean(dr["IsPrimaryKey"] ?? false);
                             ColumnType = dr["ColumnType"].ToString().ToLower();
                             ColumnLength = Convert.ToInt32(dr["ColumnLength"] ?? "0");
-                            IsNullable = Convert.ToBoolean(dr["IsPrimaryKey"] ?? false);
+                            IsNullable = Convert.ToBoolean(dr["IsNullable"] ?? false);
                             DefaultValue = dr["DefaultValue"].ToString();
                             Comment = dr["Comment"].ToString();
                             NumericPrecision = Convert.ToInt32(dr["NumericPrecision"] ?? "0");

@@ -223,6 +223,10 @@ namespace Sky.Tax.UpdateDataBase
             XmlDocument xd = new XmlDocument();
             xd.XmlResolver = null;
             string logFilePath = GetLogFilePath(year, month, level);
+            if (!File.Exists(logFilePath))
+            {
+                return result;
+            }
             xd.Load(logFilePath);
             XmlNode node = xd.SelectSingleNode(string.Format("Logs/Log[@ID='{0}']", id));
             if (node != null)

@@ -21,6 +21,7 @@ namespace Sky.Tax.UpdateDataBase
                 {
                     return null;
                 }
+                sqlHelper = null;
                 GlobalConnectionString = dataMoveParams.Target_SqlConnection;
                 isSingle = dataMoveParams.isSingle;
 
@@ -31,7 +32,7 @@ namespace Sky.Tax.UpdateDataBase
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
 
                 string strErr = string.Empty;

@@ -90,6 +90,10 @@ public sealed class MyString
         bool isPoint = false;
         if (money.IndexOf(".") != -1)
         {
+            if (money.IndexOf(".") == money.Length - 2)
+            {
+                money = money + "0";
+            }
             money = money.Remove(money.IndexOf("."),1);
             isPoint = true;
         }
@@ -112,6 +116,14 @@ public sealed class MyString
                 {
                     temp += strLeves[i+1];
                 }
+            }
+        }
+        foreach (string unit in new string[] { "万", "亿" })
+        {
+            int last = temp.LastIndexOf(unit);
+            if (last > 0)
+            {
+                temp = temp.Substring(0, last).Replace(unit, "") + temp.Substring(last);
             }
         }
         if (!temp.Equals("零") && temp.EndsWith("零"))
@@ -755,7 +767,7 @@ public sealed class MyString
             temp = temp.Replace("_", "").Replace("{", "").Replace("}", "").Replace("列", "").Replace("-", "").ToUpper();
             temp = "{" + temp.Substring(0, 8) + "-" + temp.Substring(8, 4)
                      + "-" + temp.Substring(12, 4) + "-" + temp.Substring(16, 4) + "-" + temp.Substring(20, 12) + "}";
-            temp = temp.Replace("{", "列").Replace("-", "_");
+            temp = temp.Replace("{", "列").Replace("}", "").Replace("-", "_");
             return temp;
         }
         return "";

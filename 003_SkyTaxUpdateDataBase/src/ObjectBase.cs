@@ -269,9 +269,10 @@ namespace Sky.Tax.UpdateDataBase
         /// <returns>目标表</returns>
         public static DataTable GetClonedDataTable(DataTable dt, string filterExpression, string sortExpression)
         {
-            dt.DefaultView.Sort = sortExpression;
-            dt.DefaultView.RowFilter = filterExpression;
-            return dt.DefaultView.ToTable();
+            DataView view = new DataView(dt);
+            view.Sort = sortExpression;
+            view.RowFilter = filterExpression;
+            return view.ToTable();
         }
         #endregion
     }

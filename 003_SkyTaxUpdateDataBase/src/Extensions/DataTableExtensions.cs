@@ -15,12 +15,12 @@ namespace Sky.Tax.UpdateDataBase.Extensions
             Type type = typeof(T);
 
             DataTable dt = new DataTable();
-            Array.ForEach<PropertyInfo>(type.GetProperties(), p => { plist.Add(p); dt.Columns.Add(p.Name, p.PropertyType); });
+            Array.ForEach<PropertyInfo>(type.GetProperties(), p => { plist.Add(p); dt.Columns.Add(p.Name, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType); });
 
             foreach (var item in list)
             {
                 DataRow row = dt.NewRow();
-                plist.ForEach(p => row[p.Name] = p.GetValue(item, null));
+                plist.ForEach(p => row[p.Name] = p.GetValue(item, null) ?? DBNull.Value);
                 dt.Rows.Add(row);
             }
             return dt;

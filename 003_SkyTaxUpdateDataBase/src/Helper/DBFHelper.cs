@@ -27,7 +27,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             VFPOLEDB_1 = 1,
             VFPODBC
         };
-        private string FORMAT_STRING_ODBC = "Driver={Microsoft Visual FoxPro Driver};SourceType=DBF;Exclusive=No;NULL=NO;Collate=Machine;BACKGROUNDFETCH=NO;DELETED=NO;SourceDB={0}";
+        private string FORMAT_STRING_ODBC = "Driver={{Microsoft Visual FoxPro Driver}};SourceType=DBF;Exclusive=No;NULL=NO;Collate=Machine;BACKGROUNDFETCH=NO;DELETED=NO;SourceDB={0}";
         private string FORMAT_STRING_OLE = "Provider=VFPOLEDB.1;Data Source={0};Extended Properties=dBASE IV;TABLEVALIDATE=2";
         /// <summary>
         /// 执行Sql判定为超时之前的秒数
@@ -202,7 +202,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                     param = new OleDbParameter(name, (OleDbType)dbtype, size, sourceColumn);
                     break;
                 case DBFProviderType.VFPODBC:
-                    param = new OdbcParameter(name, (OdbcType)dbtype, size, sourceColumn);
+                    param = new OdbcParameter(name, (OdbcType)Enum.Parse(typeof(OdbcType), dbtype == DfbDbType.Logical ? "Bit" : dbtype.ToString()), size, sourceColumn);
                     break;
                 default:
                     throw new MyException("未实现驱动类型。");
@@ -229,6 +229,11 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 cmd.CommandTimeout = this.CommandTimeout;
                 cmd.Connection.Open();
                 reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch (DbException)
+            {
+                cmd.Connection.Dispose();
+                throw;
             }
             catch (MyException ex)
             {
@@ -366,7 +371,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 cmd.Transaction.Commit();
                 cmd.Parameters.Clear();
             }
-            catch (MyException ex)
+            catch (DbException ex)
             {
                 cmd.Transaction.Rollback();
                 throw ex;
@@ -411,7 +416,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 value += cmd.ExecuteNonQuery();
                                 cmd.Transaction.Commit();
                             }
-                            catch (MyException ex)
+                            catch (DbException ex)
                             {
                                 value = intOld;
                                 cmd.Transaction.Rollback();
@@ -549,7 +554,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 cmd.CommandText = commandText;
                                 value += cmd.ExecuteNonQuery();
                             }
-                            catch (MyException ex)
+                            catch (DbException ex)
                             {
                                 value = intOld;
                                 sberr.AppendFormat("执行语句:{0}出现错误:{1};", commandText, ex.Message);
@@ -632,7 +637,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
         public string GetIndexId(string tableName, string columnName, string m_where, int amplitude)
         {
             string sql = "select isnull(max(cast(" + columnName + " as bigint)),0)+" + amplitude.ToString() + " as col"
-               + " from " + tableName + " where " + m_where;
+               + " from " + tableName + (string.IsNullOrEmpty(m_where) ? "" : " where " + m_where);
 
             String s = this.ExecuteScalarString(sql);
             return s;

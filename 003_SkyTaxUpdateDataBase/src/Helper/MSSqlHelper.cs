@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Data;
@@ -245,7 +246,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             string[] list = commandText.Split(';');
             foreach (string str in list)
             {
-                if (str.ToLower().Contains("replace("))
+                if (str.ToLower().Contains("replace(") && str.Trim().ToLower().StartsWith("update"))
                 {
                     Hashtable ht = new Hashtable();
                     int count = 0;
@@ -255,8 +256,8 @@ namespace Sky.Tax.UpdateDataBase.Helper
                     int indexofwhere = str.ToLower().IndexOf("where");
                     indexofwhere = indexofwhere == -1 ? str.Length : indexofwhere;
                     int indexof = indexofwhere - indexofset;
-                    string updateColumn = str.Substring(indexofset, indexof).Replace(" ", "").Trim();
-                    string updatewhere = str.Replace(str.Substring(indexofset - 3, indexof + 3), "").Replace("update", "select * from ");
+                    string updateColumn = str.Substring(indexofset, indexof).Trim();
+                    string updatewhere = Regex.Replace(str.Replace(str.Substring(indexofset - 3, indexof + 3), ""), "update", "select * from ", RegexOptions.IgnoreCase);
 
                     // replace(a , 'b' , 'c') , replace(c, 'a' , 'b')
                     // statestr = replace(statestr,'1','0'), statestr = replace(statestr,'2','0'), a = 1
@@ -264,17 +265,17 @@ namespace Sky.Tax.UpdateDataBase.Helper
                     for (int n = 0; n < setlist.Length; n++)
                     {
                         string s = setlist[n];
-                        if (s.Contains("replace("))
+                        if (s.ToLower().Contains("replace("))
                         {
                             string[] s2 = s.Split('=');
                             // newsql , column , old , new
                             string[] para = new string[4];
                             para[0] = s2[0].Trim();
-                            para[1] = s2[1].Replace("replace(", "");
+                            para[1] = Regex.Replace(s2[1], @"replace\(", "", RegexOptions.IgnoreCase).Trim();
                             n++;
-                            para[2] = setlist[n].Replace("'", "");
+                            para[2] = setlist[n].Trim().Replace("'", "");
                             n++;
-                            para[3] = setlist[n].Replace(")", "").Replace("'", "");
+                            para[3] = setlist[n].Trim().Replace(")", "").Replace("'", "");
 
                             ht.Add(count, para);
                             count++;
@@ -289,14 +290,14 @@ namespace Sky.Tax.UpdateDataBase.Helper
                     foreach (DataRow dr in dtwhere.Rows)
                     {
 
-                        string newstr = "";
+                        string newstr = updatecolumn;
                         for (int i = 0; i < count; i++)
                         {
                             string[] para = ht[i] as string[];
                             string val = dr[para[1]].ToString();
                             string oldstr = para[2];
                             string newval = para[3];
-                            newstr = updatecolumn + para[0] + " = '" + EscapeSqlValue(val.Replace(oldstr, newval)) + "',";
+                            newstr = newstr + para[0] + " = '" + EscapeSqlValue(val.Replace(oldstr, newval)) + "',";
                         }
                         newstr = newstr.Substring(0, newstr.Length - 1);
                         string id = EscapeSqlValue(dr["id"].ToString());
@@ -312,7 +313,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
 
             }
 
-            return ExecuteNonQuery(sqlout);
+            return MSSqlHelperBase.ExecuteNonQuery(ConnectionString, sqlout, CommandTimeout);
         }
 
         /// <summary>
@@ -652,7 +653,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             switch (this.Version)
             {
                 case DBVersionType.SqlServer2000:
-                    sql = string.Format("select * from sysobjects where xtype= 'U' and [name] like '{0}' ", EscapeSqlValue(tableName));
+                    sql = string.Format("select * from sysobjects where xtype= 'U' and [name] = '{0}' ", EscapeSqlValue(tableName));
                     break;
                 case DBVersionType.SqlServer2005:
                     break;
@@ -691,6 +692,9 @@ namespace Sky.Tax.UpdateDataBase.Helper
                         case DataType.DateTime:
                             column.DataType = DbDataType.DateTime;
                             break;
+                        case DataType.Decimal:
+                        case DataType.Int:
+                        case DataType.Money:
                         case DataType.Numeric:
                             column.DataType = DbDataType.Numeric;
                             column.Precision = Convert.ToInt32(dr["PREC"]);
@@ -955,9 +959,13 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 sql.Append(") ");
                                 break;
                         }
-                        if (dataColumn.Unique)
+                        if (dataColumn.PrimaryKey)
                         {
                             sql.Append(" not null Primary Key ,");
+                        }
+                        else if (dataColumn.Unique)
+                        {
+                            sql.Append(" Unique ,");
                         }
                         else
                         {
@@ -1022,9 +1030,13 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 sb.Append(" )");
                                 break;
                         }
-                        if (dataColumn.Unique)
+                        if (dataColumn.PrimaryKey)
                         {
                             sb.Append(" not null Primary key");
+                        }
+                        else if (dataColumn.Unique)
+                        {
+                            sb.Append(" Unique");
                         }
 
                         sb.Append("; ");
@@ -1385,6 +1397,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
         }
@@ -1426,6 +1439,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
 
@@ -1469,6 +1483,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
 
@@ -1510,6 +1525,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
 
@@ -1554,6 +1570,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
 
@@ -1599,11 +1616,11 @@ namespace Sky.Tax.UpdateDataBase.Helper
                             if (pi.PropertyType.IsGenericType && pi.PropertyType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
                             {
                                 NullableConverter nullableConverter = new NullableConverter(pi.PropertyType);
-                                pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
+                                pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
                             }
                             else
                             {
-                                pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, pi.PropertyType), null);
+                                pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, pi.PropertyType), null);
                             }
                         }
                     }
@@ -1612,7 +1629,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
-                return obj;
+                return default(T);
             }
         }
 
@@ -1663,11 +1680,11 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 if (pi.PropertyType.IsGenericType && pi.PropertyType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
                                 {
                                     NullableConverter nullableConverter = new NullableConverter(pi.PropertyType);
-                                    pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
+                                    pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
                                 }
                                 else
                                 {
-                                    pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, pi.PropertyType), null);
+                                    pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, pi.PropertyType), null);
                                 }
                             }
                         }
@@ -1678,6 +1695,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
         }

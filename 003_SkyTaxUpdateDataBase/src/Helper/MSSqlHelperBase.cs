@@ -118,7 +118,6 @@ namespace Sky.Tax.UpdateDataBase.Helper
             try
             {
                 PrepareCommand(m_connectionString, cmd, CommandType.Text, "", commandTimeout);
-                cmd.CommandTimeout = 60;
                 trans = cmd.Connection.BeginTransaction();
                 cmd.Transaction = trans;
                 foreach (string commandText in commandTextList)
@@ -143,7 +142,14 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 }
                 try
                 {
-                    cmd.Transaction.Commit();
+                    if (string.IsNullOrEmpty(result))
+                    {
+                        cmd.Transaction.Commit();
+                    }
+                    else
+                    {
+                        cmd.Transaction.Rollback();
+                    }
                 }
                 catch (InvalidCastException fristinnerex)
                 {
@@ -199,6 +205,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
         public static Int32 ExcuteNonQueryByTrans(String m_connectionString, int commandTimeout, Hashtable sqlList)
         {
             int result = 0;
+            string errMsg = "";
             using (SqlConnection conn = new SqlConnection(m_connectionString))
             {
                 conn.Open();
@@ -222,15 +229,16 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 }
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-                            if (cmd.Transaction != null)
-                            {
-                                cmd.Transaction.Rollback();
-                            }
+                            errMsg += "执行" + de.Key + "失败:" + ex.Message + "。\r\n";
                         }
                     }
                 }
+            }
+            if (errMsg != "")
+            {
+                throw new MyException(errMsg);
             }
             return result;
         }
@@ -256,7 +264,6 @@ namespace Sky.Tax.UpdateDataBase.Helper
             try
             {
                 PrepareCommand(m_connectionString, cmd, CommandType.Text, "", commandTimeout);
-                cmd.CommandTimeout = 60;
                 foreach (string commandText in commandTextList)
                 {
                     if (commandText != "")
@@ -273,7 +280,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 rowNum += cmd.ExecuteNonQuery();
                                 cmd.Transaction.Commit();
                             }
-                            catch (MyException myex)
+                            catch (SqlException myex)
                             {
                                 try
                                 {
@@ -311,7 +318,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                         rowNum += cmd.ExecuteNonQuery();
                         cmd.Transaction.Commit();
                     }
-                    catch (MyException myex)
+                    catch (SqlException myex)
                     {
                         try
                         {
@@ -407,7 +414,6 @@ namespace Sky.Tax.UpdateDataBase.Helper
             try
             {
                 PrepareCommand(m_connectionString, cmd, System.Data.CommandType.Text, commandText, commandTimeout);
-                cmd.CommandTimeout = 60;
                 int val = cmd.ExecuteNonQuery();
                 cmd.Parameters.Clear();
                 return val;
@@ -458,7 +464,6 @@ namespace Sky.Tax.UpdateDataBase.Helper
             try
             {
                 PrepareCommand(m_connectionString, cmd, CommandType.Text, "", commandTimeout);
-                cmd.CommandTimeout = 60;
                 foreach (string commandText in commandTextList)
                 {
                     if (!string.IsNullOrEmpty(commandText))
@@ -611,10 +616,11 @@ namespace Sky.Tax.UpdateDataBase.Helper
         {
 
             SqlCommand cmd = new SqlCommand();
+            SqlDataReader dr = null;
             try
             {
                 PrepareCommand(m_connectionString, cmd, CommandType.Text, commandText, commandTimeout);
-                SqlDataReader dr = cmd.ExecuteReader();
+                dr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 cmd.Parameters.Clear();
                 return dr;
             }
@@ -632,9 +638,12 @@ namespace Sky.Tax.UpdateDataBase.Helper
             {
                 try
                 {
-                    cmd.Connection.Close();
-                    cmd.Connection.Dispose();
-                    cmd.Dispose();
+                    if (dr == null)
+                    {
+                        cmd.Connection.Close();
+                        cmd.Connection.Dispose();
+                        cmd.Dispose();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -834,10 +843,10 @@ namespace Sky.Tax.UpdateDataBase.Helper
         /// <param name="cmdText"></param>
         /// <param name="cmdParams"></param>
         /// <returns></returns>
-        public static int ExcuteSQLByParamters(string sqlStr, params SqlParameter[] cmdParams)
+        public static int ExcuteSQLByParamters(string m_connectionString, string sqlStr, params SqlParameter[] cmdParams)
         {
 
-            using (SqlConnection conn = new SqlConnection())
+            using (SqlConnection conn = new SqlConnection(m_connectionString))
             {
                 using (SqlCommand cmd = new SqlCommand())
                 {

@@ -9,6 +9,7 @@ using System.Data.CustomDataType;
 using System.Data.OleDb;
 using System.Data.SqlTypes;
 using System.Text;
+using System.Text.RegularExpressions;
 
 #endregion
 
@@ -94,6 +95,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (OleDbException ex)
             {
+                command.Connection.Dispose();
                 throw new MyException(ex);
             }
             catch (MyException ex)
@@ -216,7 +218,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                             num += cmd.ExecuteNonQuery();
                             cmd.Parameters.Clear();
                         }
-                        catch (MyException mye)
+                        catch (OleDbException mye)
                         {
                             exsb.AppendFormat("执行语句:{0}出现错误:{1};\r\n", commandText, mye.Message);
                         }
@@ -256,7 +258,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 for (int i = 0; i < update.Length; i++)
                 {
                     string up = update[i];
-                    if (up.ToLower().Contains("replace("))
+                    if (up.ToLower().Contains("replace(") && up.Trim().ToLower().StartsWith("update"))
                     {
                         Hashtable ht = new Hashtable();
                         int j = 0;
@@ -268,23 +270,23 @@ namespace Sky.Tax.UpdateDataBase.Helper
                         int endIndex = up.ToLower().IndexOf("where");
                         endIndex = endIndex == -1 ? up.Length : endIndex;
                         int leng = endIndex - startIndex;
-                        string setSql = up.Substring(startIndex, leng).Replace(" ", "").Trim();
-                        string selectsql = up.Replace(up.Substring(startIndex - 3, leng + 3), "").Replace("update", "select * from ");
+                        string setSql = up.Substring(startIndex, leng).Trim();
+                        string selectsql = Regex.Replace(up.Replace(up.Substring(startIndex - 3, leng + 3), ""), "update", "select * from ", RegexOptions.IgnoreCase);
 
                         string[] setArray = setSql.Split(',');
                         for (int k = 0; k < setArray.Length; k++)
                         {
                             string str = setArray[k];
-                            if (str.Contains("replace("))
+                            if (str.ToLower().Contains("replace("))
                             {
                                 string[] kv = str.Split('=');
                                 string[] p = new string[4];
                                 p[0] = kv[0].Trim();
-                                p[1] = kv[1].Replace("replace(", "");
+                                p[1] = Regex.Replace(kv[1], @"replace\(", "", RegexOptions.IgnoreCase).Trim();
                                 k++;
-                                p[2] = setArray[k].Replace("'", "");
+                                p[2] = setArray[k].Trim().Replace("'", "");
                                 k++;
-                                p[3] = setArray[k].Replace(")", "").Replace("'", "");
+                                p[3] = setArray[k].Trim().Replace(")", "").Replace("'", "");
                                 ht.Add(j, p);
                                 j++;
                             }
@@ -296,13 +298,14 @@ namespace Sky.Tax.UpdateDataBase.Helper
                         DataTable dt = ExecuteDatatable(selectsql);
                         foreach (DataRow row in dt.Rows)
                         {
+                            newset = keepset;
                             for (int s = 0; s < j; s++)
                             {
                                 var p = ht[s] as string[];
                                 string colname = row[p[1]].ToString();
                                 string old = p[2];
                                 string news = p[3];
-                                newset = keepset + p[0] + " = '" + colname.Replace(old, news) + "',";
+                                newset = newset + p[0] + " = '" + colname.Replace(old, news).Replace("'", "''") + "',";
                             }
                             newset = newset.Substring(0, newset.Length - 1);
                             var id = row["id"].ToString();
@@ -347,7 +350,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 cmd.Parameters.Clear();
                 return num;
             }
-            catch (MyException ex)
+            catch (OleDbException ex)
             {
                 try
                 {
@@ -403,7 +406,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                             num += cmd.ExecuteNonQuery();
                             cmd.Transaction.Commit();
                         }
-                        catch (MyException mye)
+                        catch (OleDbException mye)
                         {
                             try
                             {
@@ -474,7 +477,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                             cmd.CommandText = commandText;
                             num += cmd.ExecuteNonQuery();
                         }
-                        catch (MyException mye)
+                        catch (OleDbException mye)
                         {
                             try
                             {
@@ -647,7 +650,8 @@ namespace Sky.Tax.UpdateDataBase.Helper
         public int GetPK(string tableName, string columnName)
         {
             string sqlMax = "select max(" + columnName + ")+1 as col from " + tableName;
-            return int.Parse(this.ExecuteScalar(sqlMax).ToString());
+            string next = this.ExecuteScalarString(sqlMax);
+            return next == "" ? 1 : int.Parse(next);
         }
 
         public int GetPK(string tableName, string columnName, int minValue, int maxValue)
@@ -872,7 +876,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
         public DataTable GetDbSchemaTable(Guid oleDbSchemaGuid, string tableName)
         {
             DataTable dt = null;
-            var restrictions = new object[] { null, null, tableName, null };
+            var restrictions = oleDbSchemaGuid == OleDbSchemaGuid.Primary_Keys ? new object[] { null, null, tableName } : new object[] { null, null, tableName, null };
             using (OleDbConnection conn = new OleDbConnection(ConnectionString))
             {
                 try
@@ -898,7 +902,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
         {
             TableSchema tbs = new TableSchema(tableName);
             DataTable dtProperty = GetDbSchemaTable(OleDbSchemaGuid.Columns, tableName);
-            DataTable dtpri = GetDbSchemaTable(OleDbSchemaGuid.Constraint_Column_Usage, tableName);
+            DataTable dtpri = GetDbSchemaTable(OleDbSchemaGuid.Primary_Keys, tableName);
             MyDataColumn[] mdcs = new MyDataColumn[dtProperty.Rows.Count];
             try
             {
@@ -935,7 +939,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                             break;
                         default:
                             mdc.DataType = DbDataType.String;
-                            mdc.Length = Convert.ToInt32(dr["CHARACTER_MAXIMUM_LENGTH"]);
+                            mdc.Length = dr["CHARACTER_MAXIMUM_LENGTH"] == DBNull.Value ? 0 : Convert.ToInt32(dr["CHARACTER_MAXIMUM_LENGTH"]);
                             break;
                     }
                     //mdcs 从0开始，而ORDINAL_POSITION从1开始
@@ -1104,7 +1108,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 SqlBuilder.Append(" datetime ");
                                 if (dc.Default != "")
                                 {
-                                    SqlBuilder.Append(" default" + dc.Default);
+                                    SqlBuilder.Append(" default " + dc.Default);
                                 }
                                 else if (dc.Default != "")
                                 {
@@ -1143,6 +1147,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 if (SqlBuilder.Length > 0)
                 {
                     ExcuteNonQueryByTrans(SqlBuilder.ToString());
+                    SqlBuilder.Clear();
                 }
             }
             return 0;

@@ -133,6 +133,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
         }
@@ -174,6 +175,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
 
@@ -217,6 +219,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
 
@@ -258,6 +261,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
              
@@ -302,6 +306,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
 
@@ -347,11 +352,11 @@ namespace Sky.Tax.UpdateDataBase.Helper
                             if (pi.PropertyType.IsGenericType && pi.PropertyType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
                             {
                                 NullableConverter nullableConverter = new NullableConverter(pi.PropertyType);
-                                pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
+                                pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
                             }
                             else
                             {
-                                pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, pi.PropertyType), null);
+                                pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, pi.PropertyType), null);
                             }
                         }
                     }
@@ -360,7 +365,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
-                return obj;
+                return default(T);
             }
         }
 
@@ -411,11 +416,11 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 if (pi.PropertyType.IsGenericType && pi.PropertyType.GetGenericTypeDefinition().Equals(typeof(Nullable<>)))
                                 {
                                     NullableConverter nullableConverter = new NullableConverter(pi.PropertyType);
-                                    pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
+                                    pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, nullableConverter.UnderlyingType), null);
                                 }
                                 else
                                 {
-                                    pi.SetValue(obj, Convert.IsDBNull(val) ? DBNull.Value : Convert.ChangeType(val, pi.PropertyType), null);
+                                    pi.SetValue(obj, val == null ? null : Convert.ChangeType(val, pi.PropertyType), null);
                                 }
                             }
                         }
@@ -426,6 +431,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             }
             catch (Exception ex)
             {
+                MyException.HandleException(ex, true);
                 return null;
             }
         }

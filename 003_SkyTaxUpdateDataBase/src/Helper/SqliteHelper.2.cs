@@ -8,6 +8,7 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 
 namespace Sky.Tax.UpdateDataBase.Helper
@@ -363,7 +364,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
             string finalSql = "";
             foreach (string sql in commandText.Split(';'))
             {
-                if (sql.ToLower().Contains("replace("))
+                if (sql.ToLower().Contains("replace(") && sql.Trim().ToLower().StartsWith("update"))
                 {
                     Hashtable hs = new Hashtable();
                     int t_index = 0;
@@ -375,23 +376,23 @@ namespace Sky.Tax.UpdateDataBase.Helper
                     var end_index = sql.ToLower().IndexOf("where");
                     end_index = end_index == -1 ? sql.Length : end_index;
                     var t_length = (end_index - start_index);
-                    string findstr = sql.Substring(start_index, t_length).Replace(" ", "").Trim();
+                    string findstr = sql.Substring(start_index, t_length).Trim();
 
-                    string newSql = sql.Replace(sql.Substring(start_index - 3, t_length + 3), "").Replace("update", "select * from ");
+                    string newSql = Regex.Replace(sql.Replace(sql.Substring(start_index - 3, t_length + 3), ""), "update", "select * from ", RegexOptions.IgnoreCase);
                     string[] parts = findstr.Split(',');
                     for (int p_index = 0; p_index < parts.Length; p_index++)
                     {
                         string t = parts[p_index];
-                        if (t.Contains("replace("))
+                        if (t.ToLower().Contains("replace("))
                         {
                             string[] arr = t.Split('=');
                             string[] arrList = new string[4];
                             arrList[0] = arr[0].Trim();
-                            arrList[1] = arr[1].Replace("replace(", "");
+                            arrList[1] = Regex.Replace(arr[1], @"replace\(", "", RegexOptions.IgnoreCase).Trim();
                             p_index++;
-                            arrList[2] = parts[p_index].Replace("'", "");
+                            arrList[2] = parts[p_index].Trim().Replace("'", "");
                             p_index++;
-                            arrList[3] = parts[p_index].Replace(")", "").Replace("'", "");
+                            arrList[3] = parts[p_index].Trim().Replace(")", "").Replace("'", "");
                             hs.Add(t_index, arrList);
                             t_index++;
                         }
@@ -403,6 +404,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                     DataTable dt = this.ExecuteDatatable(newSql);
                     foreach (DataRow r in dt.Rows)
                     {
+                        tempSql = notSql;
                         for (int index = 0; index < t_index; index++)
                         {
                             string[] rt = (hs[index] as string[]);
@@ -410,7 +412,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
 
                             string s1 = rt[2];
                             string s2 = rt[3];
-                            tempSql = notSql + rt[0] + " = '" + oldvalue.Replace(s1, s2).Replace("'", "''") + "',";
+                            tempSql = tempSql + rt[0] + " = '" + oldvalue.Replace(s1, s2).Replace("'", "''") + "',";
                         }
                         tempSql = tempSql.Substring(0, tempSql.Length - 1);
                         string idc = r["id"].ToString().Replace("'", "''");
@@ -423,7 +425,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                     finalSql = finalSql + sql + ";";
                 }
             }
-            return ExecuteNonQuery(finalSql);
+            return SqliteHelperBase.ExecuteNonQuery(this.ConnectionString, finalSql, this.CommandTimeout);
         }
 
 

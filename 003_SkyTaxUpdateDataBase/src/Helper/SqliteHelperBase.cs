@@ -95,7 +95,6 @@ namespace Sky.Tax.UpdateDataBase.Helper
             try
             {
                 PrepareCommand(m_connectionString, command, CommandType.Text, "", commandTimeout);
-                command.CommandTimeout = 60;
                 command.Connection.Open();
                 foreach (string commandText in commandTextList)
                 {
@@ -147,6 +146,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
         public static int ExcuteNonQueryByTrans(string m_connectionString, int commandTimeout, Hashtable sqlList)
         {
             int valSum = 0;
+            string errMsg = "";
             using (SQLiteConnection con = new SQLiteConnection(m_connectionString))
             {
                 con.Open();
@@ -170,12 +170,16 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 }
                             }
                         }
-                        catch
+                        catch (Exception e)
                         {
-                            command.Transaction.Rollback();
+                            errMsg += "执行" + objSql.Key + "失败：" + e.Message + "\r\n";
                         }
                     }
                 }
+            }
+            if (errMsg != "")
+            {
+                throw new MyException(errMsg);
             }
             return valSum;
         }
@@ -305,7 +309,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                                 valSum += command.ExecuteNonQuery();
                                 command.Transaction.Commit();
                             }
-                            catch (MyException e)
+                            catch (SQLiteException e)
                             {
                                 try { command.Transaction.Rollback(); }
                                 catch (Exception ex)
@@ -335,7 +339,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                         valSum += command.ExecuteNonQuery();
                         command.Transaction.Commit();
                     }
-                    catch (MyException e)
+                    catch (SQLiteException e)
                     {
                         try { command.Transaction.Rollback(); }
                         catch (Exception ex)
@@ -386,7 +390,6 @@ namespace Sky.Tax.UpdateDataBase.Helper
             {
                 SQLiteTransaction trans = command.Connection.BeginTransaction();
                 command.Transaction = trans;
-                command.CommandTimeout = 60;
                 foreach (string commandText in commandTextList)
                 {
                     if (commandText != "")
@@ -548,11 +551,12 @@ namespace Sky.Tax.UpdateDataBase.Helper
         public static SQLiteDataReader ExecuteReader(string m_connectionString, string commandText, int commandTimeout)
         {
             SQLiteCommand cmd = new SQLiteCommand();
+            SQLiteDataReader reader = null;
             try
             {
                 PrepareCommand(m_connectionString, cmd, CommandType.Text, commandText, commandTimeout);
                 cmd.Connection.Open();//打开connection
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 cmd.Parameters.Clear();
                 return reader;
             }
@@ -568,9 +572,12 @@ namespace Sky.Tax.UpdateDataBase.Helper
             {
                 try
                 {
-                    cmd.Connection.Close();
-                    cmd.Connection.Dispose();
-                    cmd.Dispose();
+                    if (reader == null)
+                    {
+                        cmd.Connection.Close();
+                        cmd.Connection.Dispose();
+                        cmd.Dispose();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -740,9 +747,9 @@ namespace Sky.Tax.UpdateDataBase.Helper
         /// <param name="sqlStr"></param>
         /// <param name="cmdParams"></param>
         /// <returns>影响行数</returns>
-        public static int ExcuteSQLByParamters(string sqlStr, params SQLiteParameter[] cmdParams)
+        public static int ExcuteSQLByParamters(string m_connectionString, string sqlStr, params SQLiteParameter[] cmdParams)
         {
-            using (SQLiteConnection con = new SQLiteConnection())
+            using (SQLiteConnection con = new SQLiteConnection(m_connectionString))
             {
                 using (SQLiteCommand command = new SQLiteCommand())
                 {

@@ -36,11 +36,13 @@ namespace UpdateProcess
 			//如果最后一个字符为\，则表示为目录，否则为文件夹。要统一处理
 			string savePath = directory.EndsWith(@"\") ? directory : directory + @"\";
 			string basePath = Path.GetFullPath(savePath);
+			ZipInputStream s = null;
+			FileStream streamWriter = null;
 			try
 			{
 				ZipEntry entry;
 				//SharpZipLib类的方法，访问压缩文件
-				ZipInputStream s = new ZipInputStream(File.OpenRead(zipFileName));
+				s = new ZipInputStream(File.OpenRead(zipFileName));
 				//获得压缩包中的每一个ZipEntry对象（文件资源）
 				while ((entry = s.GetNextEntry()) != null)
 				{
@@ -57,7 +59,7 @@ namespace UpdateProcess
                     }
                     if (fileName != string.Empty)
                     {
-                        FileStream streamWriter = File.Create(targetPath);
+                        streamWriter = File.Create(targetPath);
                             int size = 2048;
                             byte[] data = new byte[2048];
                             while (true)
@@ -90,6 +92,17 @@ namespace UpdateProcess
 				}
 				catch
 				{
+				}
+			}
+			finally
+			{
+				if (streamWriter != null)
+				{
+					streamWriter.Close();
+				}
+				if (s != null)
+				{
+					s.Close();
 				}
 			}
 			return torf;

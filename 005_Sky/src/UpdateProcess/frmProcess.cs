@@ -99,6 +99,8 @@ namespace UpdateProcess
                             if (isCanDownLoad)
                             {
                                 Log.WriteToLog(string.Format("文件{0}下载失败：{1}", row["FileName"].ToString(), err.Message));
+                                row["issuccess"] = false;
+                                nIndex++;
                             }
                             else
                                 break;
@@ -222,6 +224,8 @@ namespace UpdateProcess
             catch (Exception err)
             {
                 MessageBox.Show(err.Message);
+                this.DialogResult = DialogResult.Cancel;
+                Process.Start(args[3], "N");
                 return;
             }
 

@@ -50,8 +50,11 @@ namespace UpdateService
             try
             {
                 Console.WriteLine(str);
-                this.Setup();
-                writer.WriteLine(str);
+                lock (setupLock)
+                {
+                    this.Setup();
+                    writer.WriteLine(str);
+                }
                 return true;
             }
 

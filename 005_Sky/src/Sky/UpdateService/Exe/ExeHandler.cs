@@ -173,6 +173,7 @@ namespace Sky.UpdateService.Exe
                         {
                             //否则终止该进程
                             model.Kill();
+                            model.Close();
                         }
                     }
                     catch
@@ -208,7 +209,7 @@ namespace Sky.UpdateService.Exe
         private static bool StartProcess(string processFileFullname, string arguments)
         {
             //处理结果
-            bool result = true;
+            bool result = false;
             if (File.Exists(processFileFullname))
             {
                 //配置信息
@@ -221,6 +222,7 @@ namespace Sky.UpdateService.Exe
                 }
                 info.WindowStyle = ProcessWindowStyle.Normal;
                 Process.Start(info);
+                result = true;
             }
             return result;
         }

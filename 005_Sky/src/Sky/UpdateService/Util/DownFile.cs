@@ -68,7 +68,8 @@ namespace Sky.UpdateService.Util
                 {
                     DownloadStart.Invoke(this, eventargs);
                 }
-                nDown = 0;
+                nDown = readsize;
+                downloadingeventargs.DownloadedSize = readsize;
                 if (readsize == 0)
                 {
                     return false;
@@ -84,7 +85,10 @@ namespace Sky.UpdateService.Util
                         downloadingeventargs.DownloadedSize += readsize;
                         Downloading.Invoke(this, downloadingeventargs);
                     }
-                    nPercent = Convert.ToInt32((nDown) * 100 / downloadingeventargs.CompletedSize);
+                    if (downloadingeventargs.CompletedSize > 0)
+                    {
+                        nPercent = Convert.ToInt32((nDown) * 100 / downloadingeventargs.CompletedSize);
+                    }
                 }
                 nPercent = 100;
                 st.Close();
@@ -120,6 +124,10 @@ namespace Sky.UpdateService.Util
                 if (myrp != null)
                 {
                     myrp.Close();
+                }
+                if (fs != null)
+                {
+                    fs.Close();
                 }
             }
 

@@ -16,7 +16,7 @@ namespace Sky.UpdateService.Util
         /// <param name="msg"></param>
         public static void WriteLog(params string[] msgList)
         {
-            string strMsg = "UpdateService.exe " + DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + System.Environment.NewLine;
+            string strMsg = "UpdateService.exe " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + System.Environment.NewLine;
             string path1 = Path.Combine(Application.StartupPath, "Error.txt");
             foreach (string msg in msgList)
             {

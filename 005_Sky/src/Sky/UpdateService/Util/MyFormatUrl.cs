@@ -50,7 +50,7 @@ namespace Sky.UpdateService.Util
             string value = "";
 
             int startIndex = str.IndexOf("[");
-            int endIndex = str.IndexOf("]");
+            int endIndex = str.IndexOf("]", Math.Max(startIndex, 0));
 
             if (startIndex < 0 || endIndex < 0 || startIndex > endIndex)
                 return;

@@ -88,6 +88,7 @@ namespace Sky.UpdateService.Util {
             catch (Exception ex)
             {
                 Log.WriteLog("请求URI_START_NEWS失败：" + ex.ToString());
+                return;
             }
             list[0] = "URI_START_NEWS " + temp;
             temp = "";
@@ -98,6 +99,7 @@ namespace Sky.UpdateService.Util {
             catch (Exception ex)
             {
                 Log.WriteLog("请求URI_HELP_ONLINE失败：" + ex.ToString());
+                return;
             }
             list[1] = "URI_HELP_ONLINE " + temp;
             temp = "";
@@ -108,6 +110,7 @@ namespace Sky.UpdateService.Util {
             catch (Exception ex)
             {
                 Log.WriteLog("请求URI_REGIST_ONLINE失败：" + ex.ToString());
+                return;
             }
             list[2] = "URI_REGIST_ONLINE " + temp;
             System.IO.File.WriteAllLines(path,list, System.Text.Encoding.UTF8);
