@@ -25,15 +25,7 @@ namespace Sky.Tax.UpdateDataBase
                 GlobalConnectionString = dataMoveParams.Target_SqlConnection;
                 isSingle = dataMoveParams.isSingle;
 
-                IDatabaseAccess tempgSqlHelper = null;
-                try
-                {
-                    tempgSqlHelper = ConnectDB();
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                IDatabaseAccess tempgSqlHelper = ConnectDB();
 
                 string strErr = string.Empty;
 
