@@ -93,7 +93,6 @@ namespace MivaRel
                 {
                     Directory.Delete(strPath, true);
                 }
-                int i = this.dtDown.Rows[0]["FileAddress"].ToString().Length;
                 DataRow row = this.dtDown.Rows[0];
                 EnsureUnderFolder(strPath, row["FileAddress"].ToString());
                 EnsureUnderFolder(strPath, row["FileAddress"].ToString() + row["FileName"].ToString());

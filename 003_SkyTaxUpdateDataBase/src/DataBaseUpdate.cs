@@ -489,15 +489,15 @@ namespace Sky.Tax.UpdateDataBase
                 case DatabaseType.None:
                     break;
                 case DatabaseType.Sqlite:
-                    DataTable dt_20200613 = cer.ExecuteDatatable(String.Format("PRAGMA table_info({0});", Empty_CurrentTableName));
+                    DataTable dt_TableInfo = cer.ExecuteDatatable(String.Format("PRAGMA table_info({0});", Empty_CurrentTableName));
 
-                    DataTable dt_Table2 = cer.GetDbSchemaTable_Old(Empty_CurrentTableName);
+                    DataTable dt_Schema = cer.GetDbSchemaTable_Old(Empty_CurrentTableName);
 
-                    foreach (DataRow row in dt_Table2.Rows)
+                    foreach (DataRow row in dt_Schema.Rows)
                     {
-                        string defaultValue = dt_20200613.AsEnumerable().Where(x => x.Field<string>("name").Equals(row.Field<string>("ColumnName"))).FirstOrDefault().Field<string>("dflt_value");
+                        string defaultValue = dt_TableInfo.AsEnumerable().Where(x => x.Field<string>("name").Equals(row.Field<string>("ColumnName"))).FirstOrDefault().Field<string>("dflt_value");
 
-                        string type = dt_20200613.AsEnumerable().Where(x => x.Field<string>("name").Equals(row.Field<string>("ColumnName"))).FirstOrDefault().Field<string>("type");
+                        string type = dt_TableInfo.AsEnumerable().Where(x => x.Field<string>("name").Equals(row.Field<string>("ColumnName"))).FirstOrDefault().Field<string>("type");
 
 
                         FiledList.Add(new DbTableColumn(new object[] { row, defaultValue, type }, cer.DBType));
@@ -625,7 +625,7 @@ namespace Sky.Tax.UpdateDataBase
 
                 if (count_temp % t == 0)
                 {
-                    int pro = (int)(((double)count_temp / (double)Empty_TableList.Count) * 100);
+                    int pro = (int)(((double)count_temp / Empty_TableList.Count) * 100);
 
                     process += 1;
                     RefeshMsgAndProcess(new object[] { string.Format("正在获取表相关信息,当前进度为{0}%，请稍候。。。", pro), process });
@@ -786,7 +786,7 @@ namespace Sky.Tax.UpdateDataBase
                         }
 
                         result = true;
-                        /*VARCHARHorizon不支持定义超过8000字符的长度*/
+                        /*VARCHAR在SQL Server中不支持定义超过8000字符的长度*/
                         break;
                     case "nvarchar":
 

@@ -947,7 +947,7 @@ namespace Sky.Tax.UpdateDataBase.Helper
                 }
                 foreach (MyDataColumn mdc in mdcs)
                 {
-                    tbs.ColumnCollection.Add((IDataColumn)mdc);
+                    tbs.ColumnCollection.Add(mdc);
                 }
             }
             finally

@@ -968,7 +968,6 @@ namespace Sky.Tax.UpdateDataBase.Helper
             var list = new List<SQLiteParameter>();
             foreach (DictionaryEntry param in cmdParams)
             {
-                string pK = param.Key.ToString();
                 list.Add(new SQLiteParameter(param.Key.ToString(), param.Value));
             }
             return list;

@@ -244,8 +244,6 @@ namespace UpdateProcess
 			string DownLoadUrl = string.Empty;
 			try
 			{
-				string orgStr = string.Empty;
-
 				//这里设定了一个5秒的超时验证,这是一个较为安全的值
 				System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(MyFormatUrl.Obj.FormatUriStr(url));
 				request.Timeout = 5000;

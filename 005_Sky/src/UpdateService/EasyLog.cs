@@ -116,8 +116,8 @@ namespace UpdateService
                         break;
                     }
 
-                    OneLog log2 = OneLog.TryLoad(s);
-                    if (log2 == null)
+                    OneLog lineLog = OneLog.TryLoad(s);
+                    if (lineLog == null)
                     {
                         rows.Add(s);
                     }
@@ -127,8 +127,8 @@ namespace UpdateService
                         {
                             list.Add(new OneLog(log.TimeStamp, log.Level, string.Join(Environment.NewLine, rows)));
                         }
-                        log = log2;
-                        rows = new List<string> { log2.Content };
+                        log = lineLog;
+                        rows = new List<string> { lineLog.Content };
                     }
                 }
             }

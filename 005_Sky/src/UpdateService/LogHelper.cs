@@ -8,8 +8,7 @@ namespace UpdateService
 
         static LogHelper()
         {
-            EasyLog log1 = new EasyLog(AppDomain.CurrentDomain.BaseDirectory + @"log", EasyLogLevel.Important);
-            easyLog = log1;
+            easyLog = new EasyLog(AppDomain.CurrentDomain.BaseDirectory + @"log", EasyLogLevel.Important);
         }
 
         public static void Log(string content, EasyLogLevel level)

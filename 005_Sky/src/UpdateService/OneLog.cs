@@ -30,7 +30,7 @@ namespace UpdateService
             {
                 return null;
             }
-            DateTime time = new DateTime();
+            DateTime time;
             if (!DateTime.TryParseExact(match.Groups[1].Value, "yyyy-MM-dd HH:mm:ss.fff", null, System.Globalization.DateTimeStyles.None, out time))
             {
                 return null;

@@ -90,7 +90,6 @@ namespace Sky.UpdateService.Exe
             try
             {
 
-                string orgStr = string.Empty;
                 //这里设定了一个5秒的超时验证,这是一个较为安全的值
                 HttpWebRequest request =  (HttpWebRequest)WebRequest.Create(MyFormatUrl.Obj.FormatUriStr(this.Url));
                 request.Timeout = 5000;
