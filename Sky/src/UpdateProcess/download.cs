@@ -61,7 +61,7 @@ namespace UpdateProcess
                     {
                         streamWriter = File.Create(targetPath);
                             int size = 2048;
-                            byte[] data = new byte[2048];
+                            byte[] data = new byte[size];
                             while (true)
                             {
                                 size = s.Read(data, 0, data.Length);
