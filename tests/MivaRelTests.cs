@@ -89,16 +89,9 @@ namespace BackEnd.Tests
             Thread closer = new Thread(() =>
             {
                 Form message = null;
-                for (int i = 0; i < 200 && (message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form)) == null; i++)
-                {
-                    Thread.Sleep(50);
-                }
+                Wait.Until(() => (message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form)) != null);
                 message.Invoke(new MethodInvoker(message.Close));
-                for (int i = 0; i < 100 && form.Visible; i++)
-                {
-                    Thread.Sleep(50);
-                }
-                if (form.Visible)
+                if (!Wait.Until(() => !form.Visible, 100))
                 {
                     forced = true;
                     form.Invoke(new MethodInvoker(form.Close));

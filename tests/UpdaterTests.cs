@@ -48,11 +48,7 @@ namespace BackEnd.Tests
 
         private static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 200 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
+            Assert.True(Wait.Until(condition));
         }
 
         [Fact]
